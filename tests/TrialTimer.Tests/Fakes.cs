@@ -32,6 +32,9 @@ namespace TrialTimer.Tests
             Trial.DisplayFormat = Trial.Format.Default;
             Trial.DrillDown = false;
             Trial.RemoveZero = false;
+            Trial.DisplayPrefix = "Will expire in";
+            Trial.InnerDivTags = false;
+            Trial.SuffixDivTags = false;
         }
     }
 
