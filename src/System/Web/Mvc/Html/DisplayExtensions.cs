@@ -101,21 +101,21 @@ namespace System.Web.Mvc.Html
          // below cover the whole string. A fresh GUID on each call keeps element ids and script
          // globals unique, which lets several countdowns share one page.
          var guid = Guid.NewGuid().ToString("N");
-         // Used only for the outer element id, as "<id1>-trial".
-         var tag_id1 = guid.Substring(0, 8);
-         // Prefix for every unit and suffix element id, for example "<id2>-day" and
-         // "<id2>-day-sfx". The script looks these ids up by name, so markup and script must use
-         // the same prefix.
-         var tag_id2 = guid.Substring(8, 8);
-         // Names the per-tag ticking function "mt<id3>".
-         var tag_id3 = guid.Substring(16, 8);
-         // Names the per-tag global state object "dt<id4>" and its filler function "dd<id4>".
-         // These land in global script scope, so they must differ for each call.
-         var tag_id4 = guid.Substring(24, 8);
+         // Used only for the outer element id, as "<trialId>-trial".
+         var trialId = guid.Substring(0, 8);
+         // Prefix for every unit and suffix element id, for example "<unitId>-day" and
+         // "<unitId>-day-sfx". The script looks these ids up by name, so markup and script must
+         // use the same prefix.
+         var unitId = guid.Substring(8, 8);
+         // Names the per-tag ticking function "mt<timerId>".
+         var timerId = guid.Substring(16, 8);
+         // Names the per-tag global state object "dt<stateId>" and its filler function
+         // "dd<stateId>". These land in global script scope, so they must differ for each call.
+         var stateId = guid.Substring(24, 8);
 
          // Set before the caller's attributes are merged. MergeAttributes does not replace an
          // existing key by default, so a caller-supplied id does not override this one.
-         tag.MergeAttribute("id", string.Format("{0}-trial", tag_id1));
+         tag.MergeAttribute("id", string.Format("{0}-trial", trialId));
       
          if (htmlAttributes != null)
             tag.MergeAttributes(HtmlHelper.AnonymousObjectToHtmlAttributes(htmlAttributes));
@@ -205,11 +205,11 @@ namespace System.Web.Mvc.Html
                // overwrites them at once through jsWriteOnZero, so the server never computes the
                // remaining time.
                tag.InnerHtml = string.Format("{0} <{10} id=\"{1}-day\" class=\"days\">{2}</{10}><{11} id=\"{1}-day-sfx\" class=\"days-sfx\">{6}</{11}><{10} id=\"{1}-hr\" class=\"hours\">{3}</{10}><{11} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{7}</{11}><{10} id=\"{1}-min\" class=\"minutes\">{4}</{10}><{11} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{8}</{11}><{10} id=\"{1}-sec\" class=\"seconds\">{5}</{10}><{11} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{9}</{11}>",
-                       Trial.DisplayPrefix, tag_id2, 0, 0, 0, 0, ss_day, ss_hr, ss_min, ss_sec, startDiv, endDiv);
+                       Trial.DisplayPrefix, unitId, 0, 0, 0, 0, ss_day, ss_hr, ss_min, ss_sec, startDiv, endDiv);
 
                // Script-side variable names for the unit element ids: b is day, e is hour, f is
                // minute, g is second. The script code below relies on these exact letters.
-               var eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\"", tag_id2);
+               var eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\"", unitId);
                // For the default layout, both setters run each tick. This is replaced whenever a
                // request or a format is given.
                var jsHideOnZero = @"o(g,s);o(f,m);o(e,h);o(b,d);p(g,s);p(f,m);p(e,h);p(b,d);";
@@ -251,7 +251,7 @@ namespace System.Web.Mvc.Html
                            // so " days, " becomes " days". This stops a unit that may be the last
                            // one shown from ending in a separator.
                            tag.InnerHtml = string.Format("{0} <{10} id=\"{1}-day\" class=\"days\">{2}</{10}><{11} id=\"{1}-day-sfx\" class=\"days-sfx\">{6}</{11}><{10} id=\"{1}-hr\" class=\"hours\">{3}</{10}><{11} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{7}</{11}><{10} id=\"{1}-min\" class=\"minutes\">{4}</{10}><{11} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{8}</{11}><{10} id=\"{1}-sec\" class=\"seconds\">{5}</{10}><{11} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{9}</{11}>",
-                              Trial.DisplayPrefix, tag_id2, 0, 0, 0, 0, ss_day.TrimEnd(new char[] { ',', ':', ' ' }), ss_hr.TrimEnd(new char[] { ',', ':', ' ' }), ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec.TrimEnd(new char[] { ',', ':', ' ' }),
+                              Trial.DisplayPrefix, unitId, 0, 0, 0, 0, ss_day.TrimEnd(new char[] { ',', ':', ' ' }), ss_hr.TrimEnd(new char[] { ',', ':', ' ' }), ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec.TrimEnd(new char[] { ',', ':', ' ' }),
                               startDiv,
                                     endDiv);
 
@@ -280,14 +280,14 @@ namespace System.Web.Mvc.Html
 
                            // Initialises the one-shot reveal flags used by the drill-down script.
                            // Dropping one would leave its reveal branch unable to fire.
-                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true,k=true,l=true", tag_id2);
+                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true,k=true,l=true", unitId);
                         }
                         else
                         {
                            // Days only. The script still splits hours, minutes and seconds, but
                            // there are no elements for them, so none are written.
                            tag.InnerHtml = string.Format("{0} <{4} id=\"{1}-day\" class=\"days\">{2}</{4}><{5} id=\"{1}-day-sfx\" class=\"days-sfx\">{3}</{5}>",
-                           Trial.DisplayPrefix, tag_id2, 0, ss_day.TrimEnd(new char[] { ',', ':', ' ' }),
+                           Trial.DisplayPrefix, unitId, 0, ss_day.TrimEnd(new char[] { ',', ':', ' ' }),
                         startDiv,
                               endDiv);
 
@@ -309,7 +309,7 @@ namespace System.Web.Mvc.Html
 
                            // Only b is declared, so any script that refers to e, f or g must not
                            // be emitted for this layout.
-                           eachItem = string.Format(",b=\"{0}-day\"", tag_id2);
+                           eachItem = string.Format(",b=\"{0}-day\"", unitId);
                         }
                         break;
                      case "D/H":
@@ -322,7 +322,7 @@ namespace System.Web.Mvc.Html
                            // The day suffix keeps its separator because hours always follow it in
                            // this layout.
                            tag.InnerHtml = string.Format("{0} <{10} id=\"{1}-day\" class=\"days\">{2}</{10}><{11} id=\"{1}-day-sfx\" class=\"days-sfx\">{6}</{11}><{10} id=\"{1}-hr\" class=\"hours\">{3}</{10}><{11} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{7}</{11}><{10} id=\"{1}-min\" class=\"minutes\">{4}</{10}><{11} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{8}</{11}><{10} id=\"{1}-sec\" class=\"seconds\">{5}</{10}><{11} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{9}</{11}>",
-                              Trial.DisplayPrefix, tag_id2, 0, 0, 0, 0, ss_day, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }), ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec.TrimEnd(new char[] { ',', ':', ' ' }),
+                              Trial.DisplayPrefix, unitId, 0, 0, 0, 0, ss_day, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }), ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec.TrimEnd(new char[] { ',', ':', ' ' }),
                               startDiv,
                                     endDiv);
 
@@ -344,12 +344,12 @@ namespace System.Web.Mvc.Html
 
                            // No l flag is needed, because hours are never hidden here and so never
                            // need revealing.
-                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true,k=true", tag_id2);
+                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true,k=true", unitId);
                         }
                         else
                         {
                            tag.InnerHtml = string.Format("{0} <{6} id=\"{1}-day\" class=\"days\">{2}</{6}><{7} id=\"{1}-day-sfx\" class=\"days-sfx\">{4}</{7}><{6} id=\"{1}-hr\" class=\"hours\">{3}</{6}><{7} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{5}</{7}>",
-                          Trial.DisplayPrefix, tag_id2, 0, 0, ss_day, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }),
+                          Trial.DisplayPrefix, unitId, 0, 0, ss_day, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }),
                           startDiv,
                               endDiv);
 
@@ -369,7 +369,7 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(e,h);o(b,d);p(e,h);p(b,d);";
                            }
 
-                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\"", tag_id2);
+                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\"", unitId);
                         }
 
                         // Days are removed once they reach zero. The day check comes before any
@@ -394,7 +394,7 @@ namespace System.Web.Mvc.Html
                            jsInitItem = "r(g,x,y);r(g+\"-sfx\",x,y);";
 
                            tag.InnerHtml = string.Format("{0} <{10} id=\"{1}-day\" class=\"days\">{2}</{10}><{11} id=\"{1}-day-sfx\" class=\"days-sfx\">{6}</{11}><{10} id=\"{1}-hr\" class=\"hours\">{3}</{10}><{11} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{7}</{11}><{10} id=\"{1}-min\" class=\"minutes\">{4}</{10}><{11} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{8}</{11}><{10} id=\"{1}-sec\" class=\"seconds\">{5}</{10}><{11} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{9}</{11}>",
-                              Trial.DisplayPrefix, tag_id2, 0, 0, 0, 0, ss_day, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec.TrimEnd(new char[] { ',', ':', ' ' }),
+                              Trial.DisplayPrefix, unitId, 0, 0, 0, 0, ss_day, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec.TrimEnd(new char[] { ',', ':', ' ' }),
                               startDiv,
                                     endDiv);
 
@@ -414,12 +414,12 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(g,s);o(f,m);o(e,h);o(b,d);p(g,s);p(f,m);p(e,h);p(b,d);";
                            }
 
-                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true", tag_id2);
+                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true", unitId);
                         }
                         else
                         {
                            tag.InnerHtml = string.Format("{0} <{8} id=\"{1}-day\" class=\"days\">{2}</{8}><{9} id=\"{1}-day-sfx\" class=\"days-sfx\">{5}</{9}><{8} id=\"{1}-hr\" class=\"hours\">{3}</{8}><{9} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{6}</{9}><{8} id=\"{1}-min\" class=\"minutes\">{4}</{8}><{9} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{7}</{9}>",
-                              Trial.DisplayPrefix, tag_id2, 0, 0, 0, ss_day, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }),
+                              Trial.DisplayPrefix, unitId, 0, 0, 0, ss_day, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }),
                               startDiv,
                               endDiv);
 
@@ -439,7 +439,7 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(f,m);o(e,h);o(b,d);p(f,m);p(e,h);p(b,d);";
                            }
 
-                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\"", tag_id2);
+                           eachItem = string.Format(",b=\"{0}-day\",e=\"{0}-hr\",f=\"{0}-min\"", unitId);
                         }
 
                         // Days disappear first, then hours once days and hours are both zero. Each
@@ -460,7 +460,7 @@ namespace System.Web.Mvc.Html
                      // the setter scripts keep their defaults that run both setters.
                      case "D/H/M/S":
                         tag.InnerHtml = string.Format("{0} <{10} id=\"{1}-day\" class=\"days\">{2}</{10}><{11} id=\"{1}-day-sfx\" class=\"days-sfx\">{6}</{11}><{10} id=\"{1}-hr\" class=\"hours\">{3}</{10}><{11} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{7}</{11}><{10} id=\"{1}-min\" class=\"minutes\">{4}</{10}><{11} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{8}</{11}><{10} id=\"{1}-sec\" class=\"seconds\">{5}</{10}><{11} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{9}</{11}>",
-                           Trial.DisplayPrefix, tag_id2, 0, 0, 0, 0, ss_day, ss_hr, ss_min, ss_sec, startDiv, endDiv);
+                           Trial.DisplayPrefix, unitId, 0, 0, 0, 0, ss_day, ss_hr, ss_min, ss_sec, startDiv, endDiv);
 
                         if (request != null)
                         {
@@ -502,7 +502,7 @@ namespace System.Web.Mvc.Html
                            jsInitItem = "r(g,x,y);r(g+\"-sfx\",x,y);r(f,x,y);r(f+\"-sfx\",x,y);";
 
                            tag.InnerHtml = string.Format("{0} <{8} id=\"{1}-hr\" class=\"hours\">{2}</{8}><{9} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{5}</{9}><{8} id=\"{1}-min\" class=\"minutes\">{3}</{8}><{9} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{6}</{9}><{8} id=\"{1}-sec\" class=\"seconds\">{4}</{8}><{9} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{7}</{9}>",
-                            Trial.DisplayPrefix, tag_id2, 0, 0, 0, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }), ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec,
+                            Trial.DisplayPrefix, unitId, 0, 0, 0, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }), ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec,
                             startDiv,
                                     endDiv);
 
@@ -526,12 +526,12 @@ namespace System.Web.Mvc.Html
 
                            // There is no b here, so no script for this layout refers to the day
                            // element.
-                           eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true,k=true", tag_id2);
+                           eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true,k=true", unitId);
                         }
                         else
                         {
                            tag.InnerHtml = string.Format("{0} <{4} id=\"{1}-hr\" class=\"hours\">{2}</{4}><{5} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{3}</{5}>",
-                          Trial.DisplayPrefix, tag_id2, 0, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }),
+                          Trial.DisplayPrefix, unitId, 0, ss_hr.TrimEnd(new char[] { ',', ':', ' ' }),
                           startDiv,
                               endDiv);
 
@@ -551,7 +551,7 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(e,h);p(e,h);";
                            }
 
-                           eachItem = string.Format(",e=\"{0}-hr\"", tag_id2);
+                           eachItem = string.Format(",e=\"{0}-hr\"", unitId);
                         }
                         break;
                      case "H/M":
@@ -563,7 +563,7 @@ namespace System.Web.Mvc.Html
                            jsInitItem = "r(g,x,y);r(g+\"-sfx\",x,y);";
 
                            tag.InnerHtml = string.Format("{0} <{8} id=\"{1}-hr\" class=\"hours\">{2}</{8}><{9} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{5}</{9}><{8} id=\"{1}-min\" class=\"minutes\">{3}</{8}><{9} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{6}</{9}><{8} id=\"{1}-sec\" class=\"seconds\">{4}</{8}><{9} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{7}</{9}>",
-                            Trial.DisplayPrefix, tag_id2, 0, 0, 0, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec,
+                            Trial.DisplayPrefix, unitId, 0, 0, 0, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec,
                             startDiv,
                                     endDiv);
 
@@ -583,14 +583,14 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(g,s);o(f,m);o(e,h);p(g,s);p(f,m);p(e,h);";
                            }
 
-                           eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true", tag_id2);
+                           eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\",j=true", unitId);
                         }
                         else
                         {
                            // The hour suffix keeps its separator because minutes follow it, and
                            // only the minute suffix is trimmed.
                            tag.InnerHtml = string.Format("{0} <{6} id=\"{1}-hr\" class=\"hours\">{2}</{6}><{7} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{4}</{7}><{6} id=\"{1}-min\" class=\"minutes\">{3}</{6}><{7} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{5}</{7}>",
-                              Trial.DisplayPrefix, tag_id2, 0, 0, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }),
+                              Trial.DisplayPrefix, unitId, 0, 0, ss_hr, ss_min.TrimEnd(new char[] { ',', ':', ' ' }),
                             startDiv,
                               endDiv);
 
@@ -610,7 +610,7 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(f,m);o(e,h);p(f,m);p(e,h);";
                            }
 
-                           eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\"", tag_id2);
+                           eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\"", unitId);
                         }
 
 
@@ -629,7 +629,7 @@ namespace System.Web.Mvc.Html
                         jsSplitTime = "ms=ms/1000;dt.s=fl(ms%60);dt.m=fl((ms/60)%60);dt.h=fl(((ms/60)/60)%24)+(fl(((ms/60)/60)/24)*24);dt.d=0;";
 
                         tag.InnerHtml = string.Format("{0} <{8} id=\"{1}-hr\" class=\"hours\">{2}</{8}><{9} id=\"{1}-hr-sfx\" class=\"hours-sfx\">{5}</{9}><{8} id=\"{1}-min\" class=\"minutes\">{3}</{8}><{9} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{6}</{9}><{8} id=\"{1}-sec\" class=\"seconds\">{4}</{8}><{9} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{7}</{9}>",
-                           Trial.DisplayPrefix, tag_id2, 0, 0, 0, ss_hr, ss_min, ss_sec,
+                           Trial.DisplayPrefix, unitId, 0, 0, 0, ss_hr, ss_min, ss_sec,
                             startDiv,
                               endDiv);
 
@@ -649,7 +649,7 @@ namespace System.Web.Mvc.Html
                            jsWriteOnZero = @"o(g,s);o(f,m);o(e,h);p(g,s);p(f,m);p(e,h);";
                         }
 
-                        eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\"", tag_id2);
+                        eachItem = string.Format(",e=\"{0}-hr\",f=\"{0}-min\",g=\"{0}-sec\"", unitId);
 
                         // Minutes are removed only after hours are zero, which keeps the removal
                         // order from largest to smallest.
@@ -677,7 +677,7 @@ namespace System.Web.Mvc.Html
                            // The seconds suffix is not trimmed, so it stays as set by
                            // DisplayFormat.
                            tag.InnerHtml = string.Format("{0} <{6} id=\"{1}-min\" class=\"minutes\">{2}</{6}><{7} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{4}</{7}><{6} id=\"{1}-sec\" class=\"seconds\">{3}</{6}><{7} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{5}</{7}>",
-                            Trial.DisplayPrefix, tag_id2, 0, 0, ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec,
+                            Trial.DisplayPrefix, unitId, 0, 0, ss_min.TrimEnd(new char[] { ',', ':', ' ' }), ss_sec,
                             startDiv,
                                     endDiv);
 
@@ -698,12 +698,12 @@ namespace System.Web.Mvc.Html
                            }
 
                            // Only f and g are declared, matching the two elements rendered.
-                           eachItem = string.Format(",f=\"{0}-min\",g=\"{0}-sec\",j=true", tag_id2);
+                           eachItem = string.Format(",f=\"{0}-min\",g=\"{0}-sec\",j=true", unitId);
                         }
                         else
                         {
                            tag.InnerHtml = string.Format("{0} <{4} id=\"{1}-min\" class=\"minutes\">{2}</{4}><{5} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{3}</{5}>",
-                          Trial.DisplayPrefix, tag_id2, 0, ss_min.TrimEnd(new char[] { ',', ':', ' ' }),
+                          Trial.DisplayPrefix, unitId, 0, ss_min.TrimEnd(new char[] { ',', ':', ' ' }),
                             startDiv,
                               endDiv);
 
@@ -723,7 +723,7 @@ namespace System.Web.Mvc.Html
                               jsWriteOnZero = @"o(f,m);p(f,m);";
                            }
 
-                           eachItem = string.Format(",f=\"{0}-min\"", tag_id2);
+                           eachItem = string.Format(",f=\"{0}-min\"", unitId);
                         }
                         break;
                      case "M/S":
@@ -731,7 +731,7 @@ namespace System.Web.Mvc.Html
                         jsSplitTime = "ms=ms/1000;dt.s=fl(ms%60);dt.m=fl((ms/60)%60)+(fl(((ms/60)/60)%24)*60)+(fl(((ms/60)/60)/24)*1440);dt.h=0;dt.d=0;";
 
                         tag.InnerHtml = string.Format("{0} <{6} id=\"{1}-min\" class=\"minutes\">{2}</{6}><{7} id=\"{1}-min-sfx\" class=\"minutes-sfx\">{4}</{7}><{6} id=\"{1}-sec\" class=\"seconds\">{3}</{6}><{7} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{5}</{7}>",
-                        Trial.DisplayPrefix, tag_id2, 0, 0, ss_min, ss_sec,
+                        Trial.DisplayPrefix, unitId, 0, 0, ss_min, ss_sec,
                             startDiv,
                               endDiv);
 
@@ -751,7 +751,7 @@ namespace System.Web.Mvc.Html
                            jsWriteOnZero = @"o(g,s);o(f,m);p(g,s);p(f,m);";
                         }
 
-                        eachItem = string.Format(",f=\"{0}-min\",g=\"{0}-sec\"", tag_id2);
+                        eachItem = string.Format(",f=\"{0}-min\",g=\"{0}-sec\"", unitId);
 
                         // Removes the minute element when it reaches zero, leaving only seconds.
                         if (Trial.RemoveZero)
@@ -771,7 +771,7 @@ namespace System.Web.Mvc.Html
 
                         // Seconds only, so no zero-removal applies and no flags are declared.
                         tag.InnerHtml = string.Format("{0} <{4} id=\"{1}-sec\" class=\"seconds\">{2}</{4}><{5} id=\"{1}-sec-sfx\" class=\"seconds-sfx\">{3}</{5}>",
-                        Trial.DisplayPrefix, tag_id2, 0, ss_sec,
+                        Trial.DisplayPrefix, unitId, 0, ss_sec,
                             startDiv,
                               endDiv);
 
@@ -791,7 +791,7 @@ namespace System.Web.Mvc.Html
                            jsWriteOnZero = @"o(g,s);p(g,s);";
                         }
 
-                        eachItem = string.Format(",g=\"{0}-sec\"", tag_id2);
+                        eachItem = string.Format(",g=\"{0}-sec\"", unitId);
                         break;
                   }
                }
@@ -799,11 +799,11 @@ namespace System.Web.Mvc.Html
                // The script is emitted right after the element, and the tag is inserted before it
                // at the end. The ids therefore exist when the script runs immediately.
                sb.Append("<script type=\"text/javascript\">");
-               sb.Append(string.Format("var dt{0}=", tag_id4));
+               sb.Append(string.Format("var dt{0}=", stateId));
                // Appended on its own rather than through string.Format, whose format string would
                // treat the braces as placeholders.
                sb.Append("{},");
-               sb.Append(string.Format("dd{0}=", tag_id4));
+               sb.Append(string.Format("dd{0}=", stateId));
                // fl is Math.floor. It truncates each unit to a whole number in the split formulas.
                sb.Append("function(dt){var fl=function(a){return Math.floor(a);},");
 
@@ -828,13 +828,13 @@ namespace System.Web.Mvc.Html
                sb.Append(jsSplitTime);
                sb.Append("},");
 
-               sb.Append(string.Format("mt{0}", tag_id3));
+               sb.Append(string.Format("mt{0}", timerId));
                sb.Append("=function(dt){");
 
                // The counter works on local copies of d, h, m and s, so the shared dt object is
                // read only once. x and y are the attribute name and value r uses to hide an
                // element. a holds the outer element id.
-               sb.Append(string.Format(@"var d=dt.d,h=dt.h,m=dt.m,s=dt.s,x=""style"",y=""display:none;visibile:hidden;"",a=""{0}-trial""{1}",tag_id1,eachItem));
+               sb.Append(string.Format(@"var d=dt.d,h=dt.h,m=dt.m,s=dt.s,x=""style"",y=""display:none;visibile:hidden;"",a=""{0}-trial""{1}",trialId,eachItem));
 
                if (Trial.RemoveZero)
                {
@@ -879,7 +879,7 @@ namespace System.Web.Mvc.Html
                sb.Append(jsWriteOnZero);
                sb.Append("};");
                // dd must run before mt, because mt copies its values from dt when called.
-               sb.Append(string.Format("dd{0}(dt{0});mt{1}(dt{0});", tag_id4, tag_id3));
+               sb.Append(string.Format("dd{0}(dt{0});mt{1}(dt{0});", stateId, timerId));
                sb.Append("</script>");
             }
             else
