@@ -181,7 +181,7 @@ namespace System.Web.Mvc.Html
 
                // Decides which text setter the script calls. o writes innerText and p writes
                // textContent.
-               var showZeroDays = true;
+               var useInnerText = true;
 
                // With no request, the script calls both setters on every tick instead of choosing
                // one.
@@ -191,7 +191,7 @@ namespace System.Web.Mvc.Html
                   // switches to textContent. The comparison is upper-cased, so the case of the
                   // reported name does not matter.
                   if (request.Browser.Browser.ToUpper() != "IE" && request.Browser.Browser.ToUpper() != "CHROME")
-                     showZeroDays = false;
+                     useInnerText = false;
                }
 
                var dt = Trial.EndDate;
@@ -230,7 +230,7 @@ namespace System.Web.Mvc.Html
 
                // A script fragment that calls only one setter, picked by the browser check above.
                if (request != null)
-                  jsHideOnZero = showZeroDays ? @"o(g,s);o(f,m);o(e,h);o(b,d);" : @"p(g,s);p(f,m);p(e,h);p(b,d);";
+                  jsHideOnZero = useInnerText ? @"o(g,s);o(f,m);o(e,h);o(b,d);" : @"p(g,s);p(f,m);p(e,h);p(b,d);";
 
                if (format != null)
                {
@@ -262,12 +262,12 @@ namespace System.Web.Mvc.Html
                               // days and hours are zero, minutes are shown. When days are zero,
                               // hours are shown. Setting a style to "" clears the earlier
                               // display:none.
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);if(d<=0&&h<=0&&m<=0&&j){r(b,x,y);r(e,x,y);r(f,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;k=false;l=false;}else if(d<=0&&h<=0&&k){r(b,x,y);r(e,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f,x,"""");r(f+""-sfx"",x,"""");k=false;l=false;}else if(d<=0&&l){r(b,x,y);r(b+""-sfx"",x,y);r(e,x,"""");r(e+""-sfx"",x,"""");l=false;};"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);if(d<=0&&h<=0&&m<=0&&j){r(b,x,y);r(e,x,y);r(f,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;k=false;l=false;}else if(d<=0&&h<=0&&k){r(b,x,y);r(e,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f,x,"""");r(f+""-sfx"",x,"""");k=false;l=false;}else if(d<=0&&l){r(b,x,y);r(b+""-sfx"",x,y);r(e,x,"""");r(e+""-sfx"",x,"""");l=false;};";
                               
                               jsWriteOnZero =
-                                 showZeroDays
+                                 useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);";
                            }
@@ -293,11 +293,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                                 ? @"o(b,d);"
                                                 : @"p(b,d);";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                                 ? @"o(b,d);"
                                                 : @"p(b,d);"; 
                            }
@@ -328,11 +328,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);if(d<=0&&h<=0&&m<=0&&j){r(b,x,y);r(e,x,y);r(f,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;k=false;}else if(d<=0&&h<=0&&k){r(b,x,y);r(e,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f,x,"""");r(f+""-sfx"",x,"""");k=false;};"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);if(d<=0&&h<=0&&m<=0&&j){r(b,x,y);r(e,x,y);r(f,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;k=false;}else if(d<=0&&h<=0&&k){r(b,x,y);r(e,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f,x,"""");r(f+""-sfx"",x,"""");k=false;};";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);";
                            }
@@ -355,11 +355,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                                 ? @"o(e,h);o(b,d);"
                                                 : @"p(e,h);p(b,d);";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                                 ? @"o(e,h);o(b,d);"
                                                 : @"p(e,h);p(b,d);";
                            }
@@ -400,11 +400,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);if(d<=0&&h<=0&&m<=0&&j){r(b,x,y);r(e,x,y);r(f,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;}"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);if(d<=0&&h<=0&&m<=0&&j){r(b,x,y);r(e,x,y);r(f,x,y);r(b+""-sfx"",x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;}";
                               
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);";
                            }
@@ -425,11 +425,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                                 ? @"o(f,m);o(e,h);o(b,d);"
                                                 : @"p(f,m);p(e,h);p(b,d);";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                                 ? @"o(f,m);o(e,h);o(b,d);"
                                                 : @"p(f,m);p(e,h);p(b,d);";
                            }
@@ -464,11 +464,11 @@ namespace System.Web.Mvc.Html
 
                         if (request != null)
                         {
-                           jsHideOnZero = showZeroDays
+                           jsHideOnZero = useInnerText
                               ? @"o(g,s);o(f,m);o(e,h);o(b,d);"
                               : @"p(g,s);p(f,m);p(e,h);p(b,d);";
 
-                           jsWriteOnZero = showZeroDays
+                           jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);o(b,d);"
                                  : @"p(g,s);p(f,m);p(e,h);p(b,d);";
                         }
@@ -510,11 +510,11 @@ namespace System.Web.Mvc.Html
                            {
                               // These conditions have no d term, because d is always 0 in this
                               // layout.
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);if(h<=0&&m<=0&&j){r(e,x,y);r(f,x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;k=false;}else if(h<=0&&k){r(e,x,y);r(e+""-sfx"",x,y);r(f,x,"""");r(f+""-sfx"",x,"""");k=false;};"
                                  : @"p(g,s);p(f,m);p(e,h);if(h<=0&&m<=0&&j){r(e,x,y);r(f,x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;k=false;}else if(h<=0&&k){r(e,x,y);r(e+""-sfx"",x,y);r(f,x,"""");r(f+""-sfx"",x,"""");k=false;};";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);"
                                  : @"p(g,s);p(f,m);p(e,h);";
                            }
@@ -537,11 +537,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                                 ? @"o(e,h);"
                                                 : @"p(e,h);";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                                 ? @"o(e,h);"
                                                 : @"p(e,h);";
                            }
@@ -569,11 +569,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);if(h<=0&&m<=0&&j){r(e,x,y);r(f,x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;};"
                                  : @"p(g,s);p(f,m);p(e,h);if(h<=0&&m<=0&&j){r(e,x,y);r(f,x,y);r(e+""-sfx"",x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;};";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);"
                                  : @"p(g,s);p(f,m);p(e,h);";
                            }
@@ -596,11 +596,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                                 ? @"o(f,m);o(e,h);"
                                                 : @"p(f,m);p(e,h);";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                                 ? @"o(f,m);o(e,h);"
                                                 : @"p(f,m);p(e,h);";
                            }
@@ -635,11 +635,11 @@ namespace System.Web.Mvc.Html
 
                         if (request != null)
                         {
-                           jsHideOnZero = showZeroDays
+                           jsHideOnZero = useInnerText
                               ? @"o(g,s);o(f,m);o(e,h);"
                               : @"p(g,s);p(f,m);p(e,h);";
 
-                           jsWriteOnZero = showZeroDays
+                           jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);o(e,h);"
                                  : @"p(g,s);p(f,m);p(e,h);";
                         }
@@ -683,11 +683,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);if(m<=0&&j){r(f,x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;};"
                                  : @"p(g,s);p(f,m);if(m<=0&&j){r(f,x,y);r(f+""-sfx"",x,y);r(g,x,"""");r(g+""-sfx"",x,"""");j=false;};";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);"
                                  : @"p(g,s);p(f,m);";
                            }
@@ -709,11 +709,11 @@ namespace System.Web.Mvc.Html
 
                            if (request != null)
                            {
-                              jsHideOnZero = showZeroDays
+                              jsHideOnZero = useInnerText
                                                 ? @"o(f,m);"
                                                 : @"p(f,m);";
 
-                              jsWriteOnZero = showZeroDays
+                              jsWriteOnZero = useInnerText
                                                 ? @"o(f,m);"
                                                 : @"p(f,m);";
                            }
@@ -737,11 +737,11 @@ namespace System.Web.Mvc.Html
 
                         if (request != null)
                         {
-                           jsHideOnZero = showZeroDays
+                           jsHideOnZero = useInnerText
                               ? @"o(g,s);o(f,m);"
                               : @"p(g,s);p(f,m);";
 
-                           jsWriteOnZero = showZeroDays
+                           jsWriteOnZero = useInnerText
                                  ? @"o(g,s);o(f,m);"
                                  : @"p(g,s);p(f,m);";
                         }
@@ -777,11 +777,11 @@ namespace System.Web.Mvc.Html
 
                         if (request != null)
                         {
-                           jsHideOnZero = showZeroDays
+                           jsHideOnZero = useInnerText
                               ? @"o(g,s);"
                               : @"p(g,s);";
 
-                           jsWriteOnZero = showZeroDays
+                           jsWriteOnZero = useInnerText
                                  ? @"o(g,s);"
                                  : @"p(g,s);";
                         }
