@@ -226,7 +226,7 @@ namespace System.Web.Mvc.Html
                var jsZeroMinute = string.Format(@"r(f+""-sfx"",x,y);r(f,x,y);w=false;");
                // Initial values for the q, u and w flags. It is appended only when RemoveZero is
                // set, to match the checks added to customRemoveScript.
-               var uniqueStr = "";
+               var zeroFlags = "";
 
                // A script fragment that calls only one setter, picked by the browser check above.
                if (request != null)
@@ -382,7 +382,7 @@ namespace System.Web.Mvc.Html
 
                            // Must match the flag checked in customRemoveScript, or the script
                            // refers to an undeclared variable.
-                           uniqueStr = ",q=true";
+                           zeroFlags = ",q=true";
                         }
 
                         break;
@@ -453,7 +453,7 @@ namespace System.Web.Mvc.Html
                            customRemoveScript.Append(jsZeroHour);
                            customRemoveScript.Append("};");
 
-                           uniqueStr = ",q=true,u=true";
+                           zeroFlags = ",q=true,u=true";
                         }
                         break;
                      // Matches the default layout, but with RemoveZero support. Without a request,
@@ -487,7 +487,7 @@ namespace System.Web.Mvc.Html
                            customRemoveScript.Append(jsZeroMinute);
                            customRemoveScript.Append("};");
 
-                           uniqueStr = ",q=true,u=true,w=true";
+                           zeroFlags = ",q=true,u=true,w=true";
                         }
                         break;
                      case "H":
@@ -621,7 +621,7 @@ namespace System.Web.Mvc.Html
                            customRemoveScript.Append(jsZeroHour);
                            customRemoveScript.Append("};");
 
-                           uniqueStr = ",u=true";
+                           zeroFlags = ",u=true";
                         }
                         break;
                      case "H/M/S":
@@ -662,7 +662,7 @@ namespace System.Web.Mvc.Html
                            customRemoveScript.Append(jsZeroMinute);
                            customRemoveScript.Append("};");
 
-                           uniqueStr = ",u=true,w=true";
+                           zeroFlags = ",u=true,w=true";
                         }
                         break;
                      case "M":
@@ -760,7 +760,7 @@ namespace System.Web.Mvc.Html
                            customRemoveScript.Append(jsZeroMinute);
                            customRemoveScript.Append("};");
 
-                           uniqueStr = ",w=true";
+                           zeroFlags = ",w=true";
                         }
 
                         break;
@@ -838,7 +838,7 @@ namespace System.Web.Mvc.Html
 
                if (Trial.RemoveZero)
                {
-                  sb.Append(uniqueStr);
+                  sb.Append(zeroFlags);
                }
 
                // c guards the custom script so it runs once. o and p are the two text setters. r
