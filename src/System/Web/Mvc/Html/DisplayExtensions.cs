@@ -221,9 +221,9 @@ namespace System.Web.Mvc.Html
                var customRemoveScript = new StringBuilder();
                // Hides the day element and its suffix by setting style to y, then clears q so this
                // runs only once. jsZeroHour uses u and jsZeroMinute uses w in the same way.
-               var jsZeroDay = string.Format(@"r(b+""-sfx"",x,y);r(b,x,y);q=false;");
-               var jsZeroHour = string.Format(@"r(e+""-sfx"",x,y);r(e,x,y);u=false;");
-               var jsZeroMinute = string.Format(@"r(f+""-sfx"",x,y);r(f,x,y);w=false;");
+               var jsZeroDay = @"r(b+""-sfx"",x,y);r(b,x,y);q=false;";
+               var jsZeroHour = @"r(e+""-sfx"",x,y);r(e,x,y);u=false;";
+               var jsZeroMinute = @"r(f+""-sfx"",x,y);r(f,x,y);w=false;";
                // Initial values for the q, u and w flags. It is appended only when RemoveZero is
                // set, to match the checks added to customRemoveScript.
                var zeroFlags = "";
